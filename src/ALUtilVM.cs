@@ -180,7 +180,6 @@ namespace TalbeRia
             // Default the candidate server to this machine so the common single-server case needs
             // no typing.
             this.CandidateLicServer = fileio.GetLocalMachineName();
-            Global.ReadConfigOverrideFile();
 
             _dicStepsCompleted = new Dictionary<ViewPage, bool>();
             // Undefined counts as done so that the clamp in CurPage always has a valid base page.
@@ -324,7 +323,7 @@ namespace TalbeRia
                 if (string.CompareOrdinal(_userPw, value) != 0)
                 {
                     _userPw = value;
-                    OnPropChanged("UsernamePw");
+                    OnPropChanged("UserPw");
 
                     this.IsUserValidated = false;
                     _dicStepsCompleted[ViewPage.Welcome] = false;
@@ -876,7 +875,7 @@ namespace TalbeRia
                 if (_colPagesVisited != value)
                 {
                     _colPagesVisited = value;
-                    OnPropChanged("ColPageVisited");
+                    OnPropChanged("ColPagesVisited");
                 }
             }
         }
@@ -2510,9 +2509,8 @@ namespace TalbeRia
                 {
                     SetOnBusyWorking(true);
                     resultsToSiteSaveStatus = _webLog.SaveSLMInstalledState(this.ColLicServers);
-                    // Only the summary call's result decides the message; the result of the
-                    // installed-state call is overwritten.
-                    resultsToSiteSaveStatus = _webLog.SaveSLMUpdateSummary(this.ColLicServers);
+                    // Both reports must succeed; the summary is sent even when the first failed.
+                    resultsToSiteSaveStatus &= _webLog.SaveSLMUpdateSummary(this.ColLicServers);
                 }
                 catch
                 {
@@ -3244,14 +3242,14 @@ namespace TalbeRia
                 bool debugFoundAtLeastOneUpdate = false;
                 foreach (IBravilioBucket curBucket in licenseServer.ColBravilioLicBucket)
                 {
-                    if (curBucket.BucketUpdateState != BravilioBucketUpdateState.NoNewUpdates && curBucket.BucketUpdateState != BravilioBucketUpdateState.NotApplicable)
+                    if (curBucket.BucketUpdateState != BravilioBucketUpdateState.NoNewUpdates && curBucket.BucketUpdateState != BravilioBucketUpdateState.NotApplicable && curBucket.BucketUpdateState != BravilioBucketUpdateState.Error)
                     {
                         debugFoundAtLeastOneUpdate = true;
                     }
                 }                
 
-                // Replaces the state set by the worker. Any bucket that is not NoNewUpdates or
-                // NotApplicable counts as an update, including Error buckets.
+                // Replaces the state set by the worker. Any bucket that is not NoNewUpdates,
+                // NotApplicable or Error counts as an update.
                 licenseServer.InstallState = debugFoundAtLeastOneUpdate ? BravilioLicInstallState.InstalledOK : BravilioLicInstallState.NoUpatesNeeded;
 
                 Global.LogForFail("In OnBgInstallViewCompleted, install state is " + Enum.GetName(typeof(BravilioLicInstallState), licenseServer.InstallState));

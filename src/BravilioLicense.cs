@@ -121,11 +121,7 @@ namespace TalbeRia
             }
         }
 
-        /// <summary>
-        /// The notification name "NumLic" differs from the property name, so bindings to
-        /// NumberOfLicenses are not refreshed by it.
-        /// </summary>
-        public int NumberOfLicenses { get { return this._numLic; } set { if (this._numLic != value) { this._numLic = value; this.OnPropChanged("NumLic"); } } }
+        public int NumberOfLicenses { get { return this._numLic; } set { if (this._numLic != value) { this._numLic = value; this.OnPropChanged("NumberOfLicenses"); } } }
         public int NumberOfTokens { get { return this._numberOfTokens; } set { if (this._numberOfTokens != value) { this._numberOfTokens = value; this.OnPropChanged("NumberOfTokens"); } } }
         int _numLic;
         int _numberOfTokens;

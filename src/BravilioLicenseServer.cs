@@ -192,10 +192,7 @@ namespace TalbeRia
         }
 
         private string _errorMsg = "";
-        /// <summary>
-        /// Raises no change notification, so bound views do not refresh when the message changes.
-        /// </summary>
-        public string ErrorMsg { get { return _errorMsg; } set { if (string.CompareOrdinal(_errorMsg, value) != 0) { _errorMsg = value; } } }
+        public string ErrorMsg { get { return _errorMsg; } set { if (string.CompareOrdinal(_errorMsg, value) != 0) { _errorMsg = value; OnPropChanged("ErrorMsg"); } } }
 
         private Version _slmVersion;
         public Version SlmVersion { get { return _slmVersion; } set { if (_slmVersion != value) { _slmVersion = value; OnPropChanged("SlmVersion"); } } }

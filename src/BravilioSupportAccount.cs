@@ -25,11 +25,7 @@ namespace TalbeRia
 
         #region IBravilioSupportAccount Members
 
-        /// <summary>
-        /// The event raises "SupportTestUrl", which is not the property's own name, so bindings on
-        /// SupportTestDownloadUrl are not notified.
-        /// </summary>
-        public string SupportTestDownloadUrl { get => _supportTestUrl; set { if (string.CompareOrdinal(_supportTestUrl, value) != 0) { _supportTestUrl = value; OnPropChanged("SupportTestUrl"); } } }
+        public string SupportTestDownloadUrl { get => _supportTestUrl; set { if (string.CompareOrdinal(_supportTestUrl, value) != 0) { _supportTestUrl = value; OnPropChanged("SupportTestDownloadUrl"); } } }
 
         /// <summary>
         /// Created on first read if none was injected, so callers always get a downloader.

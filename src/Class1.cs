@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Collections.ObjectModel;
 using System.Security;
+using TalbeRia.Interfaces;
 
 namespace TalbeRia
 {
@@ -29,6 +32,22 @@ namespace TalbeRia
 
         public Nullable<int> NumTokensMin { get; set; }
         public Nullable<int> NumTokensMax { get; set; }
+
+        /// <summary>
+        /// True when one of the licenses has this name, compared without case, and its user and
+        /// token counts meet every count set here; a null count sets nothing.
+        /// </summary>
+        public bool IsHeldIn(IEnumerable<IBravilioLicense> licenses)
+        {
+            return licenses.Any(lic => string.Compare(lic.License, Name, true) == 0 &&
+                                       CountFits(lic.NumberOfLicenses, NumUsersExact, NumUsersMin, NumUsersMax) &&
+                                       CountFits(lic.NumberOfTokens, NumTokensExact, NumTokensMin, NumTokensMax));
+        }
+
+        private static bool CountFits(int count, Nullable<int> exact, Nullable<int> min, Nullable<int> max)
+        {
+            return (!exact.HasValue || count == exact.Value) && (!min.HasValue || count >= min.Value) && (!max.HasValue || count <= max.Value);
+        }
     }
 
     /// <summary>
@@ -45,6 +64,14 @@ namespace TalbeRia
             internal int sv100_platform_id;
             [MarshalAs(UnmanagedType.LPWStr)]
             internal string sv100_name;
+        }
+
+        /// <summary>
+        /// The server types that NetServerEnum lists.
+        /// </summary>
+        public enum ServerType : uint
+        {
+            SV_TYPE_ALL = 0xFFFFFFFF
         }
 
         [DllImport("Netapi32", CharSet = CharSet.Auto, SetLastError = true), SuppressUnmanagedCodeSecurity]

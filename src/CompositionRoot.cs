@@ -92,18 +92,17 @@ namespace TalbeRia
             FileIO = new FileIOStd();
             FileDownloader = new BravilioFileDownloader();
             SlmBucketInfoUtil = new SLMBucketInfo(Slm);
+            // The override file may name another web methods URL, so it is read before the web
+            // logger is built with that URL.
+            Global.ReadConfigOverrideFile();
             WebLogger = new UpdateWebLogger(Global.WebMethodUrl, Slm);
-            // This instance is not stored, so LocalServerCheckerUtil stays at its current value,
-            // null by default, when it is passed to the view model.
-            new LocalServerChecker();
-            // This account is passed to the view model directly, and the SupportAccount property
-            // is left unset.
-            var supportAccount = new BravilioSupportAccount(FileDownloader);
+            LocalServerCheckerUtil = new LocalServerChecker();
+            SupportAccount = new BravilioSupportAccount(FileDownloader);
             Prefs = new NorbeVoPrefs(FileIO);
             // Preferences are read before the view model is built, so it starts with the values
             // from disk.
             Prefs.ReadPrefValsFromDisk();
-            return new ALUtilVM(WebLogger, SlmBucketInfoUtil, Slm, LocalServerCheckerUtil, supportAccount, FileDownloader, Prefs, InteractionStd, Deployer, Closer, FileIO);
+            return new ALUtilVM(WebLogger, SlmBucketInfoUtil, Slm, LocalServerCheckerUtil, SupportAccount, FileDownloader, Prefs, InteractionStd, Deployer, Closer, FileIO);
         }
     }
 }

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Text;
 using System.Windows.Controls;
 using TalbeRia.Interfaces;
 
@@ -195,21 +197,154 @@ namespace TalbeRia.Interfaces
 
     public interface IBravilioSupportAccount
     {
-        void DownloadBucketUpdateFile(IBravilioBucketFileDownloadResults results, IUpdateWebLogger webLogger);
-        /// <summary>
-        /// Generates a single update; the error text comes back through err.
-        /// </summary>
-        void GenerateCustomLic(IBravilioLicenseUpdate upToGen, ref string err);
+        IBravilioFileDownloader FileDownloader { get; }
         void GenerateCustomLic(ObservableCollection<IBravilioLicenseUpdate> updatesNeeded, ref Dictionary<string, IBravilioLicenseUpdate> dicGeneratedCustomLic, IUpdateWebLogger webLogger, IBravilioBucket bucket, ref string err);
     }
 
     public interface IUpdateWebLogger
     {
+        /// <summary>
+        /// The logon's credentials; set before GetUserSession and used by every later call.
+        /// </summary>
+        string Username { get; set; }
+        string UserPw { get; set; }
+        /// <summary>
+        /// Null when the service can't be reached, false when it refuses the logon, true when it
+        /// opened a session; email then holds the address from its answer.
+        /// </summary>
+        bool? GetUserSession(string username, string buildVersion, ref string email);
+        void SetUserSessionEnd();
+        /// <summary>
+        /// Each report is true when the service took it.
+        /// </summary>
+        bool SaveSLMServers(ObservableCollection<IBravilioLicenseServer> servers);
+        bool SaveSLMVerificationState(ObservableCollection<IBravilioLicenseServer> servers);
+        bool SaveSLMInstalledState(ObservableCollection<IBravilioLicenseServer> servers);
+        bool SaveSLMUpdateSummary(ObservableCollection<IBravilioLicenseServer> servers);
+        /// <summary>
+        /// Asks for every update in dicUpdates (name and NumUsers). On success each update's
+        /// LicenseData holds its license string; on failure err holds the service's reason.
+        /// </summary>
+        bool GenerateLicKeys(string systemName, int bucketNumber, string lockCode, bool isStandAlone, int keyLifeTime, byte logEncryptLevel,
+            DateTime expiry, string baseNumber, ref Dictionary<string, IBravilioLicenseUpdate> dicUpdates, ref string err);
         void AddToWebRequestHistory(string urlText, string processNameInForm = "");
         /// <summary>
         /// Takes the full history of all web page URLs, and their associated coded values, and their form names or processing instructions as a whole string.
         /// </summary>
         /// <returns>The string with all HREF URLs followed by decoded values, using a ' ' delimiter.</returns>
         string GetWebRequestHistory();
+    }
+
+    public interface IBravilioLicenseServer
+    {
+        string ServerName { get; set; }
+        string SystemName { get; set; }
+        string VendorInfoString { get; set; }
+        int LockType { get; set; }
+        string LockCode { get; set; }
+        bool IsStandAlone { get; set; }
+        int? KeyLifeTime { get; set; }
+        byte? LogFileEncryptionLevel { get; set; }
+        ObservableCollection<IBravilioBucket> ColBravilioLicBucket { get; set; }
+        BravilioLicInstallState InstallState { get; set; }
+        int InstallProgress { get; set; }
+        bool IsTrialServer { get; }
+        bool IsExpiredServer { get; }
+        bool IsAlmostExpiredServer { get; }
+        string ErrorMsg { get; set; }
+        Version SlmVersion { get; set; }
+        int SystemCount { get; set; }
+    }
+
+    /// <summary>
+    /// The rules of one bucket type: when a bucket is of that type and which licenses it should get.
+    /// </summary>
+    public interface IBravilioBucketUpgradeSpec
+    {
+        BravilioBucketType BucketType { get; }
+        /// <summary>
+        /// The spec types that must be checked before this one.
+        /// </summary>
+        List<Type> CheckValidAfter { get; }
+        bool IsValid(ObservableCollection<IBravilioLicense> licenses);
+        List<BravilioLicSpec> GetLicToAdd(ObservableCollection<IBravilioLicense> licenses);
+        /// <summary>
+        /// The names of the licenses that IsValid looks at.
+        /// </summary>
+        List<string> GetLicUsedForValidationChecks();
+    }
+
+    public interface IBravilioFileDownloader
+    {
+        string DownloadTextFileFromWeb(string url, string username, string pw, ref bool canPing, ref string err);
+    }
+
+    public interface IFileIO
+    {
+        bool WriteTextFile(string filename, string textToWrite);
+        bool ReadTextFile(string filename, ref string fileContents);
+        bool CopyFile(string source, string dest, ref string errInfo);
+        bool CheckFolWriteAccess(string folPath);
+        string GetLocalMachineName();
+        bool FileExists(string fn);
+        bool IsConnectedToInternet();
+    }
+
+    public interface ISLMBucketInfo
+    {
+        bool InitSentinel();
+        void CleanupSentinel();
+        void GetBucketList(string server, ref List<string> buckets, ref string error);
+        void GetMandatoryLicInfoFromServerBucket(string server, string bucket, ref List<LicenseInfo> licInfoLst, ref string error, ref int numLicOnServer);
+        void GetMissingLicenses(string server, IBravilioBucket bucketObj, ref List<string> lstMissingKeys, ref string error);
+    }
+
+    public interface IDllDeployer
+    {
+        bool IsDeployedOk { get; }
+        void CleanupDlls();
+    }
+
+    public interface ICloseRequester
+    {
+        event EventHandler OnCloseRequest;
+        void RequestCloseNow();
+    }
+
+    public interface IInteraction
+    {
+        bool ConfirmClose();
+        bool YesNoQuestionMsgbox(string question, bool defaultYes);
+        /// <summary>
+        /// Returns "" when the user cancels.
+        /// </summary>
+        string PromptToSaveTextFile(string title);
+        void SimpleMsgError(string msg);
+        void SimpleMsgOK(string msg);
+    }
+
+    public interface ILocalServerChecker
+    {
+        bool IsLocalLicServer { get; }
+        bool Ping(string host);
+    }
+
+    /// <summary>
+    /// The Sentinel RMS client library's calls; each returns the library's status, 0 on success.
+    /// </summary>
+    public interface ISLM
+    {
+        int VLSinitialize();
+        int VLScleanUp();
+        int VLSerrorHandle(bool on);
+        int VLSdisableLocalRenewal();
+        int VLSsetContactServer(string server);
+        int VLSgetVersions(string featureName, int bufferSize, StringBuilder versions, StringBuilder error);
+        int WrapperVLSgetFeatureInfo(string name, string version, int index, string unitName, ref VLSFeatureInfo featureInfo);
+        int WrapperVLSgetServerInfo(string server, ref VLSservInfo servInfo);
+        int WrapperVLSgetLeaderServerName(StringBuilder leaderName, int leaderNameLength);
+        int VLSaddFeatureToFile(string license, string path, string machine, ref CHALLENGE challenge);
+        bool IsSuccessCode(int status);
+        bool IsSuccessCode(uint status);
     }
 }

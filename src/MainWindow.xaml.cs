@@ -107,6 +107,12 @@ namespace TalbeRia
         {
 
         }
+        private void txtSupportPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            // A PasswordBox can't be bound, so its text is handed to the view model here.
+            if (_vm != null)
+                _vm.UserPw = txtSupportPassword.Password;
+        }
         private void txtMenu_MouseEnter(object sender, MouseEventArgs e)
         {
             int menuNum = Convert.ToInt32((sender as TextBlock).Name.Substring((sender as TextBlock).Name.Length - 1, 1));

@@ -154,6 +154,62 @@ namespace TalbeRia
         public string plain_vendor_info;
     }
 
+    /// <summary>
+    /// Fixed-length text entries of CodeT's lock, client, secret and site tables.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct String1 {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string str;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct String2 {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string str;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct String3 {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string str;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct String4 {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)] public string str;
+    }
+
+    /// <summary>
+    /// One license (feature) of a license server. structSz must hold the size of this structure
+    /// before the call. Dates are seconds since 1970-01-01 UTC.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct VLSFeatureInfo {
+        public int structSz;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 25)] public string feature_name;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 12)] public string version;
+        public int birth_day;
+        public int death_day;
+        public int num_licenses;
+        public int locking_crit;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)] public string server_locking_info;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 512)] public string vendor_info;
+        public int key_life_time;
+        public int is_standalone;
+        public int log_encrypt_level;
+        public int license_version;
+    }
+
+    /// <summary>
+    /// The license server's version. structSz must hold the size of this structure before the call.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct VLSservInfo {
+        public int structSz;
+        public int major_no;
+        public int minor_no;
+        public int revision_no;
+        public int build_no;
+    }
+
     public enum BravilioBucketUpdateState
     {
         /// <summary>
@@ -220,6 +276,13 @@ namespace TalbeRia
         University = 0x5,
         MscStd = 0x6,
         MscDedicated = 0x7
+    }
+    public static class LicensingLevelFlags
+    {
+        /// <summary>
+        /// The type of a bucket whose licenses fit no upgrade spec.
+        /// </summary>
+        public const BravilioBucketType LicServerTypeNotFound = BravilioBucketType.NotDetermined;
     }
     public enum LicenseUpdateResult
     {

@@ -256,7 +256,7 @@ namespace TalbeRia
     /// <param name="bucket">bucket</param>
     /// <param name="licInfoLst">licensce info for all licenses</param>
     /// <param name="error">retruned error</param>
-    /// <param name="numLicOnServer">number of licenses </param>
+    /// <param name="numLicOnServer">running total of the server's licenses; this bucket's count is added</param>
     /// 
     public void GetMandatoryLicInfoFromServerBucket(string server, string bucket, 
       ref List<LicenseInfo> licInfoLst, ref string error, 
@@ -277,9 +277,8 @@ namespace TalbeRia
         // The "default" bucket, matched without regard to case, is queried with an empty name.
         string bucketName = String.Compare(bucket, "default", true) == 0 ? "" : bucket;
         
-        // The count is only computed when the caller passes zero; a nonzero value is treated as
-        // already known and left unchanged.
-        if(numLicOnServer == 0) 
+        // The bucket's licenses are counted on every call and added to the caller's running
+        // total for the server.
         { 
           VLSFeatureInfo feature = new VLSFeatureInfo();
           feature.structSz = Marshal.SizeOf(feature);
