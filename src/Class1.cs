@@ -120,7 +120,7 @@ namespace TalbeRia
                 {
                     for (int i = 0; i < totalEntries; i++)
                     {
-                        pTmpBuf = new IntPtr((int)pBuf + (i * sizeOfInfo));
+                        pTmpBuf = new IntPtr(pBuf.ToInt64() + (i * sizeOfInfo));
                         _SERVER_INFO_100 svrInfo = (_SERVER_INFO_100)Marshal.PtrToStructure
                                                                     (pTmpBuf, typeof(_SERVER_INFO_100));
                         colServerNames.Add(svrInfo.sv100_name);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using TalbeRia;
 using Xunit;
@@ -34,18 +35,19 @@ namespace TalbeRia.Tests
         }
 
         [Fact]
-        public void Browse_dialog_reports_its_error_when_the_network_cannot_be_listed()
+        public void Browse_dialog_lists_this_machine()
         {
             var vm = new VMComputersFound();
             var deadline = DateTime.Now.AddSeconds(30);
-            while (vm.IsBusyGettingServerList && DateTime.Now < deadline)
+            // The list or the error is set just after the busy flag clears.
+            while (vm.ColServers.Count == 0 && vm.ErrorMsg == string.Empty && DateTime.Now < deadline)
             {
                 Thread.Sleep(50);
             }
 
             Assert.False(vm.IsBusyGettingServerList);
-            Assert.False(string.IsNullOrWhiteSpace(vm.ErrorMsg));
-            Assert.Empty(vm.ColServers);
+            Assert.Equal(string.Empty, vm.ErrorMsg);
+            Assert.Contains(Dns.GetHostName(), vm.ColServers);
         }
     }
 }
