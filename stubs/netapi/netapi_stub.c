@@ -11,7 +11,6 @@
 
 #define NERR_SUCCESS 0
 #define ERROR_NOT_ENOUGH_MEMORY 8
-#define ERROR_INVALID_LEVEL 124
 
 /* SERVER_INFO_100: the platform id, then the name in UTF-16. */
 struct server_info_100
@@ -28,12 +27,8 @@ int NetServerEnum(const uint16_t *server_name, uint32_t level, void **buffer, ui
     size_t length, i;
     struct server_info_100 *info;
 
-    (void)server_name; (void)pref_max_len; (void)server_type; (void)domain;
+    (void)server_name; (void)level; (void)pref_max_len; (void)server_type; (void)domain;
 
-    if (level != 100)
-    {
-        return ERROR_INVALID_LEVEL;
-    }
     gethostname(host, sizeof host - 1);
     length = strlen(host);
 
@@ -53,10 +48,7 @@ int NetServerEnum(const uint16_t *server_name, uint32_t level, void **buffer, ui
     *buffer = info;
     *entries_read = 1;
     *total_entries = 1;
-    if (resume_handle != NULL)
-    {
-        *resume_handle = 0;
-    }
+    *resume_handle = 0;
     return NERR_SUCCESS;
 }
 

@@ -13,7 +13,7 @@ namespace TalbeRia.Tests
     /// </summary>
     public class SupportServiceTests
     {
-        private static UpdateWebLogger LoggedOnAs(string username, string password)
+        internal static UpdateWebLogger LoggedOnAs(string username, string password)
         {
             Global.WebMethodUrl = Environment.GetEnvironmentVariable("TALBERIA_WEB_METHOD_URL");
             var logger = new UpdateWebLogger(Global.WebMethodUrl, new SLM());

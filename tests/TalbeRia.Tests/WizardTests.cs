@@ -20,12 +20,11 @@ namespace TalbeRia.Tests
 
         public WizardTests()
         {
-            Global.WebMethodUrl = Environment.GetEnvironmentVariable("TALBERIA_WEB_METHOD_URL");
+            _logger = SupportServiceTests.LoggedOnAs("frida", "secret");
             var slm = new SLM();
             slm.VLSinitialize();
             var fileIo = new FileIOStd();
             var downloader = new BravilioFileDownloader();
-            _logger = new UpdateWebLogger(Global.WebMethodUrl, slm);
             _vm = new ALUtilVM(_logger, new SLMBucketInfo(slm), slm, new LocalServerChecker(), new BravilioSupportAccount(downloader),
                                downloader, new NorbeVoPrefs(fileIo), _answers, new DeployedDlls(), _closer, fileIo);
         }
@@ -50,8 +49,6 @@ namespace TalbeRia.Tests
         [Fact]
         public void Closing_after_an_error_ends_the_session_and_saves_the_masked_log()
         {
-            _logger.Username = "frida";
-            _logger.UserPw = "secret";
             var email = string.Empty;
             Assert.True(_logger.GetUserSession("frida", "1.0.0.0", ref email));
             var closed = false;
