@@ -1670,7 +1670,7 @@ namespace TalbeRia
             }
             // Controls the license-count limits applied further down, for servers that fail this
             // test.
-            bool okToUpgrade = version.Major > 8 || (version.Major == 8 && version.Minor > 5) || (version.Minor == 5 && version.Build > 3) || version.Build == 3;
+            bool okToUpgrade = version.Major > 8 || (version.Major == 8 && version.Minor > 5) || (version.Minor == 5 && version.Build >= 3);
             VLSFeatureInfo iFeatureInfo = new VLSFeatureInfo();
             status = Slm.WrapperVLSgetFeatureInfo(CLicenseProfileLicName, "", 0, "", ref iFeatureInfo);
             string serverName = string.Empty;
@@ -1957,7 +1957,7 @@ namespace TalbeRia
                 // running license total reaches 990.
                 if (dbgNumLic >= 990 && !okToUpgrade)
                 {
-                    string numLicString = (bucketNumeric >= 1000) ? Global.GetString("OneThousandOrMore") : dbgNumLic.ToString();
+                    string numLicString = (dbgNumLic >= 1000) ? Global.GetString("OneThousandOrMore") : dbgNumLic.ToString();
                     TmpErrMsgAddServer = string.Format("{0}. {1}: {2}", Global.GetString("CannotUpgradeTooManyLic"), Global.GetString("totalNumLicOnServer"), numLicString);
                     TmpBravilioLicServerCandidate = null;
                     Global.LogForFail("Error adding server-->" + this.TmpErrMsgAddServer);
@@ -2911,6 +2911,7 @@ namespace TalbeRia
 
                 this.SetDownloadUserMsg(DownloadMsgType.DownloadLicGenericError);
                 _dicStepsCompleted[ViewPage.DownloadLicences] = false;
+                SetOnBusyWorking(false);
                 return;
             }
 

@@ -27,7 +27,7 @@ namespace TalbeRia
             this._timerForAnimation = new DispatcherTimer();
             this._timerForAnimation.Interval = new TimeSpan(0, 0, 0, 0, 250);
             this._timerForAnimation.Tick += this.OnTimerForAnimationTick;
-            this._timerForAnimation.IsEnabled = true;
+            this._timerForAnimation.IsEnabled = false;
         }
         public string BucketName
         {

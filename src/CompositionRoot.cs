@@ -59,7 +59,7 @@ namespace TalbeRia
             get { return _interactionStd; }
             set { _interactionStd = value; }
         }
-        private IDllDeployer _deployer = new DllDeployer();
+        private IDllDeployer _deployer;
         public IDllDeployer Deployer
         {
             get { return _deployer; }

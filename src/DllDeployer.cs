@@ -75,6 +75,10 @@ namespace TalbeRia
                     // The library is loaded from the deployed copy, and its handle is kept for
                     // FreeLibrary in the cleanup step.
                     deployedDll.Ptr = NativeMethods.LoadLibrary(deployedDll.DeployedFullPath);
+                    if (deployedDll.Ptr == IntPtr.Zero)
+                    {
+                        return false;
+                    }
                 }
                 catch
                 {

@@ -90,7 +90,7 @@ namespace TalbeRia
                         var lineHeader = "WebMethodURL:";
                         if (line.Trim().StartsWith(lineHeader, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            webMethodUrl = line.Substring(lineHeader.Length).Trim();
+                            webMethodUrl = line.Trim().Substring(lineHeader.Length).Trim();
                         }
                     }
                 }

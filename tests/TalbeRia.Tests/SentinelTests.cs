@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
 using TalbeRia;
 using TalbeRia.Interfaces;
@@ -73,6 +74,22 @@ namespace TalbeRia.Tests
             Assert.Equal(7, numLicOnServer);
         }
 
+        [Theory]
+        [InlineData(4, "CannotUpgradeTooManyLic")]
+        [InlineData(5, "InvalidLicServer")]
+        public void Only_servers_from_8_5_3_escape_the_license_count_limit(int minor, string expectedMsg)
+        {
+            var slm = new CountingSlm(new Dictionary<string, int> { { "", 1000 } });
+            slm.ServerInfo = new VLSservInfo { major_no = 8, minor_no = minor, build_no = 3 };
+            var fileIo = new FileIOStd();
+            var vm = new ALUtilVM(null, new SLMBucketInfo(slm), slm, new LocalServerChecker(), null, null, new NorbeVoPrefs(fileIo), null, null, null, fileIo);
+
+            // The check that the server page's worker runs; its completion handler needs WPF.
+            typeof(ALUtilVM).GetMethod("AddCandidateLicServer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(vm, null);
+
+            Assert.Equal(Global.GetString(expectedMsg), vm.TmpErrMsgAddServer);
+        }
+
         /// <summary>
         /// A server whose buckets hold the given numbers of licenses, none of them named.
         /// </summary>
@@ -100,7 +117,8 @@ namespace TalbeRia.Tests
             public int VLSdisableLocalRenewal() { return 0; }
             public int VLSsetContactServer(string server) { return 0; }
             public int VLSgetVersions(string featureName, int bufferSize, StringBuilder versions, StringBuilder error) { return SentinelErrorMessage.VLS_NO_SUCH_FEATURE; }
-            public int WrapperVLSgetServerInfo(string server, ref VLSservInfo servInfo) { return 0; }
+            public VLSservInfo ServerInfo;
+            public int WrapperVLSgetServerInfo(string server, ref VLSservInfo servInfo) { servInfo = ServerInfo; return 0; }
             public int WrapperVLSgetLeaderServerName(StringBuilder leaderName, int leaderNameLength) { return 0; }
             public int VLSaddFeatureToFile(string license, string path, string machine, ref CHALLENGE challenge) { return 0; }
             public bool IsSuccessCode(int status) { return status == 0; }
