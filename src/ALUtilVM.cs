@@ -1670,7 +1670,7 @@ namespace TalbeRia
             }
             // Controls the license-count limits applied further down, for servers that fail this
             // test.
-            bool okToUpgrade = version.Major > 8 || (version.Major == 8 && version.Minor > 5) || (version.Minor == 5 && version.Build >= 3);
+            bool okToUpgrade = version.Major > 8 || (version.Major == 8 && version.Minor > 5) || (version.Major == 8 && version.Minor == 5 && version.Build >= 3);
             VLSFeatureInfo iFeatureInfo = new VLSFeatureInfo();
             status = Slm.WrapperVLSgetFeatureInfo(CLicenseProfileLicName, "", 0, "", ref iFeatureInfo);
             string serverName = string.Empty;
