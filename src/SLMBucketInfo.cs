@@ -223,9 +223,9 @@ namespace TalbeRia
               }
               else
               {
-                // Status 10 marks the end of the feature list; any other failure is reported as an
-                // error.
-                if (status == 10)
+                // VLS_NO_MORE_FEATURES marks the end of the feature list; any other failure is
+                // reported as an error.
+                if (status == SentinelErrorMessage.VLS_NO_MORE_FEATURES)
                 {
                   // we hit the end of the licenses on the server
                   break;
@@ -376,7 +376,7 @@ namespace TalbeRia
           VLSFeatureInfo feature = new VLSFeatureInfo();
           feature.structSz = Marshal.SizeOf(feature);
           string strBukName = String.Compare(bucketObj.BucketName, "default", true) == 0 ? "" : bucketObj.BucketName;
-          status = Slm.WrapperVLSgetFeatureInfo(name.ToString(),strBukName.ToString(), 0, "", ref feature);
+          status = Slm.WrapperVLSgetFeatureInfo(name, strBukName, 0, "", ref feature);
           // A license counts as missing if the server does not have it (status 18) or if it has an
           // expiry date of 100 or less.
           if ((Slm.IsSuccessCode(status) && feature.death_day <= 100) || (status == 18))

@@ -155,9 +155,9 @@ namespace TalbeRia
                 String codeMessage;
                 // The code is boxed as Int32, so only entries added with Int32 constants can match
                 // here.
-                if (errorCodeMessages.ContainsKey((Object)code))
+                if (errorCodeMessages.ContainsKey(code))
                 {
-                    codeMessage = (String)(errorCodeMessages[(Object)code]);
+                    codeMessage = (String)(errorCodeMessages[code]);
 
                 }
                 else
