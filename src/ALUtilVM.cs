@@ -753,7 +753,7 @@ namespace TalbeRia
             {
                 // True if any page or the main message shows an error or warning. The close flow
                 // uses it to decide whether to ask before closing.
-                return false || this.MsgToUserDownloadViewType == MainMsgType.Error || MsgToUserDownloadViewType == MainMsgType.Warning ||
+                return this.MsgToUserDownloadViewType == MainMsgType.Error || MsgToUserDownloadViewType == MainMsgType.Warning ||
                     this.MsgToUserInstallViewType == MainMsgType.Error || this.MsgToUserInstallViewType == MainMsgType.Warning ||
                     this.MsgToUserLicServerViewType == MainMsgType.Error || this.MsgToUserLicServerViewType == MainMsgType.Warning ||
                     this.MsgToUserLogonViewType == MainMsgType.Error || this.MsgToUserLogonViewType == MainMsgType.Warning ||
@@ -1596,7 +1596,7 @@ namespace TalbeRia
             SentinelErrorMessage sem = new SentinelErrorMessage();
             // Later Sentinel calls without a server name go to this server, so it must be set
             // before the server info and feature queries.
-            int status = Slm.VLSsetContactServer(this.CandidateLicServer.ToString());
+            int status = Slm.VLSsetContactServer(this.CandidateLicServer);
             if (status != 0)
             {
                 this.TmpErrMsgAddServer = sem.GetErrorMessage(status);
@@ -1756,9 +1756,6 @@ namespace TalbeRia
                 Global.LogForFail("Failed No valid vendor info");
                 return;
             }
-            StringBuilder tmpServName = new StringBuilder();
-            tmpServName.Append(serverName);
-            serverName = tmpServName.ToString();
             // An empty bucket list with no error passes this check, but then processes no bucket
             // and fails with NoUpdatableBuckets.
             curBucketInfo.GetBucketList(this.CandidateLicServer, ref outBucketListOut, ref tmpErrMsg);
@@ -1773,9 +1770,7 @@ namespace TalbeRia
             this.TmpBravilioLicServerCandidate.ServerName = this.CandidateLicServer;
             this.TmpBravilioLicServerCandidate.SystemName = serverName;
             this.TmpBravilioLicServerCandidate.SystemCount = numSystemsToSubmit;
-            StringBuilder tmpSb = new StringBuilder();
-            tmpSb.Append(iFeatureInfo.vendor_info);
-            this.TmpBravilioLicServerCandidate.VendorInfoString = tmpSb.ToString();
+            this.TmpBravilioLicServerCandidate.VendorInfoString = iFeatureInfo.vendor_info;
             try
             {
                 this.TmpBravilioLicServerCandidate.LockType = iFeatureInfo.locking_crit;
@@ -1821,7 +1816,6 @@ namespace TalbeRia
                 return;
             }
 
-            int bucketNumeric = 0;
             bool processedAtLeastOneBucket = false;
             foreach (string iBucket in outBucketListOut)
             {
@@ -1993,7 +1987,7 @@ namespace TalbeRia
                 return;
             }                       
             SentinelErrorMessage sem = new SentinelErrorMessage();
-            int status = Slm.VLSsetContactServer(lic.ServerName.ToString());
+            int status = Slm.VLSsetContactServer(lic.ServerName);
             if (status != 0)
             {
                 err = sem.GetErrorMessage(status);
@@ -2004,7 +1998,7 @@ namespace TalbeRia
 
             // Sentinel addresses the default bucket by an empty name, not by "Default".
             string bucketName = string.Compare(lic.Bucket, "Default", true) == 0 ? "" : lic.Bucket;
-            Slm.WrapperVLSgetFeatureInfo(lic.License.ToString(), bucketName, 0, "", ref featureToAdd);
+            Slm.WrapperVLSgetFeatureInfo(lic.License, bucketName, 0, "", ref featureToAdd);
             if (status == 0 && !string.IsNullOrWhiteSpace(featureToAdd.vendor_info) &&
                 featureToAdd.vendor_info.Length >= 12) // can't be shorter than "SERIAL_NO=1"
             {
@@ -3063,7 +3057,7 @@ namespace TalbeRia
                 // The divisor is the bucket count across all servers. For example, 2 of 5 buckets
                 // gives 40. A server's own progress can therefore stay below 100 until it is
                 // forced to 100 after the loop.
-                double progress = (((double)numBucketsInstalled)/((double)this.ColBuckets.Count));
+                double progress = (double)numBucketsInstalled / this.ColBuckets.Count;
                 int roundedProgress = Convert.ToInt32(100.0*progress);
                 
                 if (licenseServer.InstallState == BravilioLicInstallState.ErrorOccurred)
@@ -3196,7 +3190,7 @@ namespace TalbeRia
             }
             else
             {
-                double ratio = (double)((double)sumUpgrades / (double)totUpgrades );
+                double ratio = (double)sumUpgrades / totUpgrades;
                 _overallInstallProgress = Convert.ToInt32(100.0 * ratio) > 99 ? 99 : Convert.ToInt32(100.0 * ratio);
                 _overallInstallState = BravilioLicInstallState.InstallingNow;
             }
