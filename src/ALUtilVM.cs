@@ -36,7 +36,7 @@ namespace TalbeRia
         private RelayCommand _cmdAddCandidateLicServer;
         private RelayCommand _cmdBrowseForLicServer;
 
-        // Utility object for dynamically generating/executing code
+        // Unpacks and loads the native DLLs, and cleans them up at the end
         private IDllDeployer _deployer;        
 
         // Internal pages visited and completed tracking objects
@@ -136,7 +136,7 @@ namespace TalbeRia
         private bool? _agreedToUpdateLic = false;
         private string _msgToUserLogonView = "";
         private string _msgToUserLicServerView = "";
-        private string _msgToUserDowloadView = "";
+        private string _msgToUserDownloadView = "";
         private string _msgToUserInstallView = "";
         private ObservableCollection<string> _savedServerNames = new ObservableCollection<string>();
 
@@ -687,13 +687,13 @@ namespace TalbeRia
         {
             get
             {
-                return _msgToUserDowloadView;
+                return _msgToUserDownloadView;
             }
             set
             {
-                if (string.CompareOrdinal(_msgToUserDowloadView, value) != 0)
+                if (string.CompareOrdinal(_msgToUserDownloadView, value) != 0)
                 {
-                    _msgToUserDowloadView = value;
+                    _msgToUserDownloadView = value;
                     OnPropChanged("MsgToUserDownloadView");
                 }
             }
@@ -2064,11 +2064,11 @@ namespace TalbeRia
             try
             {
                 string visitErrMsg = string.Empty;
-                bool dummyStatus = false;
-                downloadedStr = BravilioSupport.FileDownloader.DownloadTextFileFromWeb(Global.SupportTestDownloadUrl, username, pw, ref dummyStatus, ref visitErrMsg);
+                bool canPing = false;
+                downloadedStr = BravilioSupport.FileDownloader.DownloadTextFileFromWeb(Global.SupportTestDownloadUrl, username, pw, ref canPing, ref visitErrMsg);
                 // Fails only when the downloader both reports an error and leaves its status
                 // false. Other cases fall through to the length check.
-                if(!string.IsNullOrWhiteSpace(visitErrMsg) && !dummyStatus)
+                if(!string.IsNullOrWhiteSpace(visitErrMsg) && !canPing)
                 {
                     return false;
                 }
@@ -2461,15 +2461,15 @@ namespace TalbeRia
             _bgDownloadView.DoWork += OnBgDownloadViewDoWork;
             _bgDownloadView.RunWorkerCompleted += OnBgDownloadViewCompleted;
             this.IsBusyDownloadView = true;
-            BravilioBucketFileDownloadResults _bucketDlResults = new BravilioBucketFileDownloadResults(_webLog, this.BravilioSupport);
-            _bucketDlResults.Username = this.Username;
-            _bucketDlResults.UserPw = this.UserPw;
-            _bucketDlResults.Bucket = bucketToDownload;
+            BravilioBucketFileDownloadResults bucketDlResults = new BravilioBucketFileDownloadResults(_webLog, this.BravilioSupport);
+            bucketDlResults.Username = this.Username;
+            bucketDlResults.UserPw = this.UserPw;
+            bucketDlResults.Bucket = bucketToDownload;
 
             bucketToDownload.BucketUpdateState = BravilioBucketUpdateState.DownloadingUpdates;
 
             SetOnBusyWorking(true);
-            _bgDownloadView.RunWorkerAsync(_bucketDlResults);
+            _bgDownloadView.RunWorkerAsync(bucketDlResults);
         }
 
         /// <summary>
@@ -2478,18 +2478,18 @@ namespace TalbeRia
         /// </summary>
         private void TriggerInstallUpdates()
         {
-            IBravilioLicenseServer iServerToInstall = null;
+            IBravilioLicenseServer serverToInstall = null;
             for (int i = 0; i < ColLicServers.Count; i++)
             {
                 if (ColLicServers[i].InstallState == BravilioLicInstallState.NotStartedYet)
                 {
-                    iServerToInstall = ColLicServers[i];
+                    serverToInstall = ColLicServers[i];
                     break;
                 }
             }
 
             // If no more to install, exit
-            if (iServerToInstall == null)
+            if (serverToInstall == null)
             {
                 UpdateOverallProgress();
 
@@ -2580,7 +2580,7 @@ namespace TalbeRia
             SetOnBusyWorking(true);
 
             // Invoked per server, even if no update needed (but an error will stop everything)
-            _bgInstallView.RunWorkerAsync(iServerToInstall);
+            _bgInstallView.RunWorkerAsync(serverToInstall);
         }
 
         private void SetOnBusyWorking(bool isBusy)
@@ -2627,8 +2627,8 @@ namespace TalbeRia
                     this.MsgToUserDownloadViewType = MainMsgType.Error;
                     break;
                 case DownloadMsgType.GenerateLicFailed:
-                    string gzConcatMsg = string.IsNullOrWhiteSpace(extraInfo) ? Global.GetString("LicenseGenerationFailed") : string.Format("{0} ({1})", Global.GetString("LicenseGenerationFailed"), extraInfo);
-                    this.MsgToUserDownloadView = gzConcatMsg;
+                    string generateLicFailedMsg = string.IsNullOrWhiteSpace(extraInfo) ? Global.GetString("LicenseGenerationFailed") : string.Format("{0} ({1})", Global.GetString("LicenseGenerationFailed"), extraInfo);
+                    this.MsgToUserDownloadView = generateLicFailedMsg;
                     this.MsgToUserDownloadViewType = MainMsgType.Error;
                     break;
                 case DownloadMsgType.ErrorReportingResults:
@@ -2914,29 +2914,29 @@ namespace TalbeRia
             if (!string.IsNullOrWhiteSpace(dlResults.ErrorMsg))
             {
                 dlResults.Bucket.BucketUpdateState = BravilioBucketUpdateState.Error;
-                string tmpDebugMsg = dlResults.ErrorMsg;
+                string bucketErrorMsg = dlResults.ErrorMsg;
 
                 // Replaces this one generator message with clearer text for the user.
-                if (String.Compare(tmpDebugMsg, "System information not found.", StringComparison.InvariantCultureIgnoreCase) == 0)
+                if (String.Compare(bucketErrorMsg, "System information not found.", StringComparison.InvariantCultureIgnoreCase) == 0)
                 {
-                    tmpDebugMsg = "System name is invalid.";
+                    bucketErrorMsg = "System name is invalid.";
                 }
-                dlResults.Bucket.ErrorMsg = tmpDebugMsg;
+                dlResults.Bucket.ErrorMsg = bucketErrorMsg;
                 Global.LogForFail("In OnBgDownloadViewCompleted, error returned from DoWork - " + dlResults.ErrorMsg);
             }
             else
             {
-                string curBucket = string.Compare(dlResults.Bucket.BucketName, "default", true) == 0 ? string.Empty : dlResults.Bucket.BucketName;
-                Global.LogForFail("In OnBgDownloadViewCompleted, current bucket is " + curBucket);
+                string curBucketName = string.Compare(dlResults.Bucket.BucketName, "default", true) == 0 ? string.Empty : dlResults.Bucket.BucketName;
+                Global.LogForFail("In OnBgDownloadViewCompleted, current bucket is " + curBucketName);
 
                 // For Eng and EngEandC buckets, the license data comes from the shared per-bucket
                 // table. Any update missing from it marks the whole bucket as failed.
                 if (dlResults.Bucket.BucketType == BravilioBucketType.Eng || dlResults.Bucket.BucketType == BravilioBucketType.EngEandC)
                 {
-                    // The table key is "" for the default bucket, matching curBucket above.
-                    if (BravilioBucket.DicLicenseUpdatesPerBucket.ContainsKey(curBucket))
+                    // The table key is "" for the default bucket, matching curBucketName above.
+                    if (BravilioBucket.DicLicenseUpdatesPerBucket.ContainsKey(curBucketName))
                     {
-                        Dictionary<string, IBravilioLicenseUpdate> dLicUpdate = BravilioBucket.DicLicenseUpdatesPerBucket[curBucket];
+                        Dictionary<string, IBravilioLicenseUpdate> dLicUpdate = BravilioBucket.DicLicenseUpdatesPerBucket[curBucketName];
                         for (int i = 0; i < dlResults.Bucket.ColLicUpdatesToInstall.Count; i++)
                         {
                             IBravilioLicenseUpdate curLicenseUpdate = dlResults.Bucket.ColLicUpdatesToInstall[i];
@@ -2967,7 +2967,7 @@ namespace TalbeRia
                         dlResults.Bucket.BucketUpdateState = BravilioBucketUpdateState.ReadyToInstall;
                     }
                 }
-                Global.LogForFail("In OnBgDownloadViewCompleted, Bucket state for " + curBucket + " is " + Enum.GetName(typeof(BravilioBucketUpdateState), dlResults.Bucket.BucketUpdateState));
+                Global.LogForFail("In OnBgDownloadViewCompleted, Bucket state for " + curBucketName + " is " + Enum.GetName(typeof(BravilioBucketUpdateState), dlResults.Bucket.BucketUpdateState));
             }
 
             SetOnBusyWorking(false);
@@ -3080,26 +3080,26 @@ namespace TalbeRia
             }
             else
             {
-                bool foundDebugValidLines = false;
-                bool foundDebugInstallCompleted = false;
+                bool foundApplicableBucket = false;
+                bool foundInstallCompleted = false;
                 foreach (IBravilioBucket bucket in licenseServer.ColBravilioLicBucket)
                 {
                     if (bucket.BucketUpdateState != BravilioBucketUpdateState.NotApplicable)
                     {
-                        foundDebugValidLines = true;
+                        foundApplicableBucket = true;
                         if (bucket.BucketUpdateState == BravilioBucketUpdateState.InstallCompleted)
                         {
-                            foundDebugInstallCompleted = true;
+                            foundInstallCompleted = true;
                         }
-                        if (foundDebugValidLines && foundDebugInstallCompleted)
+                        if (foundApplicableBucket && foundInstallCompleted)
                         {
                             break;
                         }
                     }
                 }
-                if(foundDebugValidLines)
+                if(foundApplicableBucket)
                 {
-                    if(foundDebugInstallCompleted)
+                    if(foundInstallCompleted)
                     {
                         licenseServer.InstallState = BravilioLicInstallState.InstalledOK;
                     }
@@ -3234,18 +3234,18 @@ namespace TalbeRia
                     return;
                 }
 
-                bool debugFoundAtLeastOneUpdate = false;
+                bool foundAtLeastOneUpdate = false;
                 foreach (IBravilioBucket curBucket in licenseServer.ColBravilioLicBucket)
                 {
                     if (curBucket.BucketUpdateState != BravilioBucketUpdateState.NoNewUpdates && curBucket.BucketUpdateState != BravilioBucketUpdateState.NotApplicable && curBucket.BucketUpdateState != BravilioBucketUpdateState.Error)
                     {
-                        debugFoundAtLeastOneUpdate = true;
+                        foundAtLeastOneUpdate = true;
                     }
                 }                
 
                 // Replaces the state set by the worker. Any bucket that is not NoNewUpdates,
                 // NotApplicable or Error counts as an update.
-                licenseServer.InstallState = debugFoundAtLeastOneUpdate ? BravilioLicInstallState.InstalledOK : BravilioLicInstallState.NoUpatesNeeded;
+                licenseServer.InstallState = foundAtLeastOneUpdate ? BravilioLicInstallState.InstalledOK : BravilioLicInstallState.NoUpatesNeeded;
 
                 Global.LogForFail("In OnBgInstallViewCompleted, install state is " + Enum.GetName(typeof(BravilioLicInstallState), licenseServer.InstallState));
                 
