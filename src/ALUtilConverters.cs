@@ -179,12 +179,12 @@ namespace TalbeRia
                 throw new Exception("value passed in must be BravilioLicInstallState");
             }
 
-            BravilioLicInstallState aspInstState = (BravilioLicInstallState)value;
+            BravilioLicInstallState installState = (BravilioLicInstallState)value;
 
             // A state with no case below returns an empty string.
             string sResult = string.Empty;
 
-            switch (aspInstState)
+            switch (installState)
             {
                 case BravilioLicInstallState.NotStartedYet:
                     sResult = Global.GetString("NotStartedYet");

@@ -137,13 +137,13 @@ namespace TalbeRia
 
             // Text before the last "-" becomes a hex-prefixed base number padded to three digits,
             // for example "7-ABC" gives base "0x007" and lock code "ABC".
-            string iBaseNumber = "0x";
+            string baseNumber = "0x";
             int iChildIndex = lockCode.LastIndexOf("-");
             if (iChildIndex > -1)
             {
                 if (iChildIndex < lockCode.Length - 1)
                 {
-                    iBaseNumber += (iChildIndex < 3 ? lockCode.Substring(0, iChildIndex).PadLeft(3, '0') : lockCode.Substring(0, iChildIndex));
+                    baseNumber += (iChildIndex < 3 ? lockCode.Substring(0, iChildIndex).PadLeft(3, '0') : lockCode.Substring(0, iChildIndex));
                     lockCode = lockCode.Substring(iChildIndex + 1);
                 }
                 else
@@ -156,7 +156,7 @@ namespace TalbeRia
             //dictionary ready, so let's go ahead and generate the keys
             if (!logger.GenerateLicKeys(bucket.SystemName, bucketNumber, lockCode, bucket.LicServer.IsStandAlone,
                             bucket.LicServer.KeyLifeTime.Value, bucket.LicServer.LogFileEncryptionLevel.Value, dtLocalExp,
-                            iBaseNumber, ref dicUpdateInfo, ref err))
+                            baseNumber, ref dicUpdateInfo, ref err))
             {
                 // Keeps the logger's own error text when it gave one.
                 if (string.IsNullOrWhiteSpace(err))

@@ -76,7 +76,7 @@ namespace TalbeRia
 
         [DllImport("Netapi32", CharSet = CharSet.Auto, SetLastError = true), SuppressUnmanagedCodeSecurity]
         public static extern int NetServerEnum(
-            string ServerNane, // must be null
+            string ServerName, // must be null
             int dwLevel,
             ref IntPtr pBuf,
             int dwPrefMaxLen,

@@ -302,22 +302,22 @@ namespace TalbeRia{
         return;
       }
 
-      GetAllNetworkServersResult Answ = e.Result as GetAllNetworkServersResult;
-      if(!String.IsNullOrWhiteSpace(Answ.Error))
+      GetAllNetworkServersResult answer = e.Result as GetAllNetworkServersResult;
+      if(!String.IsNullOrWhiteSpace(answer.Error))
       {
-        ErrorMsg = Answ.Error;
+        ErrorMsg = answer.Error;
         return;
       }
 
       // An empty list is a valid outcome: the error is cleared and the view gets a fresh empty
       // collection.
       ErrorMsg = String.Empty;
-      if (Answ.ColServersFound == null || Answ.ColServersFound.Count == 0)
+      if (answer.ColServersFound == null || answer.ColServersFound.Count == 0)
       {
         ColServers = new ObservableCollection<string>();
         return;
       }
-      ColServers = Answ.ColServersFound;
+      ColServers = answer.ColServersFound;
     }
       
     /// <summary>
