@@ -11,7 +11,7 @@ namespace TalbeRia
     /// </summary>
     public class BravilioLicenseServer : INotifyPropertyChanged, IBravilioLicenseServer
     {
-        #region IBravilioSystem Members
+        #region IBravilioLicenseServer Members
 
         private string _serverName = string.Empty;
         public string ServerName { get => _serverName; set { if (string.CompareOrdinal(_serverName, value) != 0) { _serverName = value; OnPropChanged("ServerName"); } } }

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace TalbeRia
 {
-    #region Interface to LimFarm.dll (wrapper to RLM functions)
+    #region Interface to lsapiw32.dll (Sentinel RMS functions)
 
     /// <summary>
     /// The layout is sequential ANSI, so field order and sizes must match the native structure.
