@@ -3,7 +3,7 @@ using System;
 namespace TalbeRia
 {
     /// <summary>
-    /// This class contains the information of the IsBusyWeb event for the license utility application.  This (along with its associated event) can be used for Timer handling.
+    /// This class contains the information of the OnBusyWorking event for the license utility application.  This (along with its associated event) can be used for Timer handling.
     /// </summary>
     public class OnBusyWorkingEventArgs : EventArgs
     {
